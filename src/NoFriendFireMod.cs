@@ -269,19 +269,19 @@ public class NoFriendFireMod : BaseUnityPlugin
                 }
                 if (self.input[0].y != 0)
                 {
-                    num9 = Mathf.Clamp(num9 + self.input[0].y * num4, -num2, num2);
+                    num10 = Mathf.Clamp(num10 + self.input[0].y * num4, -num2, num2);
                 }
-                else if (num9 < -num5)
+                else if (num10 < -num5)
                 {
-                    num9 += num5;
+                    num10 += num5;
                 }
-                else if (num9 > num5)
+                else if (num10 > num5)
                 {
-                    num9 -= num5;
+                    num10 -= num5;
                 }
                 else
                 {
-                    num9 = 0f;
+                    num10 = 0f;
                 }
                 if (!self.forceBurst)
                 {
