@@ -7,14 +7,9 @@ namespace BepInEx;
 [AttributeUsage(AttributeTargets.Class)]
 public class BepInPlugin : Attribute
 {
-    public readonly string GUID, Name, Version;
+    public readonly string GUID;
 
-    public BepInPlugin(string GUID, string Name, string Version)
-    {
-        this.GUID = GUID;
-        this.Name = Name;
-        this.Version = Version;
-    }
+    public BepInPlugin(string GUID, string Name, string Version) => this.GUID = GUID;
 }
 
 public class BaseUnityPlugin

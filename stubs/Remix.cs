@@ -34,15 +34,10 @@ public class Configurable<T>
 
 public class OpTab
 {
-    public readonly OptionInterface owner;
     public readonly string name;
     public readonly List<object> items = new List<object>();
 
-    public OpTab(OptionInterface owner, string name)
-    {
-        this.owner = owner;
-        this.name = name;
-    }
+    public OpTab(OptionInterface owner, string name) => this.name = name;
 
     public void AddItems(params object[] items) => this.items.AddRange(items);
 }
