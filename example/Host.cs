@@ -26,6 +26,12 @@ public class Scene
 
     public CreatureCommunities communities => this.world.game.session.creatureCommunities;
 
+    // Player 0's like by the community in this region, and a change to it.
+    public float Like(CreatureCommunities.CommunityID community) => this.communities.LikeOfPlayer(community, this.world.RegionNumber, 0);
+
+    public void Influence(CreatureCommunities.CommunityID community, float change) =>
+        this.communities.InfluenceLikeOfPlayer(community, this.world.RegionNumber, 0, change);
+
     public Player Player(float x, int playerNumber = 0) =>
         this.Add(new Player(new AbstractCreature(this.world, CreatureTemplate.Type.Slugcat, playerNumber), new Vector2(x, 0f)));
 
@@ -33,7 +39,7 @@ public class Scene
 
     public Scavenger Scavenger(float x) => this.Add(new Scavenger(new AbstractCreature(this.world, CreatureTemplate.Type.Scavenger), new Vector2(x, 0f)));
 
-    // A lizard that has seen the player and likes it as much as its community does in this region.
+    // A lizard that has seen the player, whose community's like of that player in this region rises by like.
     public Lizard LizardLiking(Player player, float like, float x)
     {
         var lizard = this.Lizard(x);

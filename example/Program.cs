@@ -33,7 +33,7 @@ tamed.AI.friendTracker.friend = player;
 var liked = scene.LizardLiking(player, 0.8f, 200f);
 var wild = scene.Lizard(300f);
 var scavenger = scene.Scavenger(400f);
-scene.communities.InfluenceLikeOfPlayer(CreatureCommunities.CommunityID.Scavengers, scene.world.RegionNumber, 0, 0.8f);
+scene.Influence(CreatureCommunities.CommunityID.Scavengers, 0.8f);
 Console.WriteLine("\nSpears:");
 Console.WriteLine($"  player -> tamed lizard: {Outcome(scene.Throw(player, tamed))}");
 Console.WriteLine($"  player -> lizard liking the player at 0.8: {Outcome(scene.Throw(player, liked))}");
@@ -41,13 +41,12 @@ Console.WriteLine($"  player -> wild lizard: {Outcome(scene.Throw(player, wild))
 Console.WriteLine($"  player -> scavenger, reputation 0.8: {Outcome(scene.Throw(player, scavenger))}");
 Console.WriteLine($"  scavenger -> player: {Outcome(scene.Throw(scavenger, player))}");
 
-float Like(CreatureCommunities.CommunityID community) => scene.communities.LikeOfPlayer(community, scene.world.RegionNumber, 0);
-var before = Like(CreatureCommunities.CommunityID.Lizards);
+var before = scene.Like(CreatureCommunities.CommunityID.Lizards);
 liked.AI.SocialEvent(SocialEventRecognizer.EventID.NonLethalAttack, player, liked, new Spear());
-Console.WriteLine($"  the liked lizard's social event for the spear: like {before} -> {Like(CreatureCommunities.CommunityID.Lizards)}");
-before = Like(CreatureCommunities.CommunityID.Scavengers);
+Console.WriteLine($"  the liked lizard's social event for the spear: like {before} -> {scene.Like(CreatureCommunities.CommunityID.Lizards)}");
+before = scene.Like(CreatureCommunities.CommunityID.Scavengers);
 scavenger.AI.SocialEvent(SocialEventRecognizer.EventID.NonLethalAttack, player, scavenger, new Spear());
-Console.WriteLine($"  the scavenger's social event for the spear: reputation {before} -> {Like(CreatureCommunities.CommunityID.Scavengers)}");
+Console.WriteLine($"  the scavenger's social event for the spear: reputation {before} -> {scene.Like(CreatureCommunities.CommunityID.Scavengers)}");
 
 // The Saint's burst, charged beside a tamed lizard, a second player and a wild lizard.
 scene = new Scene();

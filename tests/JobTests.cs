@@ -70,11 +70,6 @@ public class SpearTests
 {
     private readonly Scene scene = new Scene();
 
-    private void Influence(CreatureCommunities.CommunityID community, float change) =>
-        this.scene.communities.InfluenceLikeOfPlayer(community, this.scene.world.RegionNumber, 0, change);
-
-    private float Like(CreatureCommunities.CommunityID community) => this.scene.communities.LikeOfPlayer(community, this.scene.world.RegionNumber, 0);
-
     [Fact]
     public void APlayersSpearPassesThroughALizardWithAnyFriend()
     {
@@ -97,11 +92,11 @@ public class SpearTests
         Assert.Same(stranger, this.scene.Throw(player, stranger));
         Game.Off(Game.Options.NoHighLizardFire, () => Assert.Same(liked, this.scene.Throw(player, liked)));
         liked.AI.SocialEvent(SocialEventRecognizer.EventID.NonLethalAttack, player, liked, new Spear());
-        Assert.Equal(0.8f, this.Like(CreatureCommunities.CommunityID.Lizards), 3);
-        this.Influence(CreatureCommunities.CommunityID.Lizards, -0.3f);
+        Assert.Equal(0.8f, this.scene.Like(CreatureCommunities.CommunityID.Lizards), 3);
+        this.scene.Influence(CreatureCommunities.CommunityID.Lizards, -0.3f);
         Assert.Same(liked, this.scene.Throw(player, liked));
         liked.AI.SocialEvent(SocialEventRecognizer.EventID.NonLethalAttack, player, liked, new Spear());
-        Assert.True(this.Like(CreatureCommunities.CommunityID.Lizards) < 0.5f);
+        Assert.True(this.scene.Like(CreatureCommunities.CommunityID.Lizards) < 0.5f);
     }
 
     [Fact]
@@ -109,7 +104,7 @@ public class SpearTests
     {
         var player = this.scene.Player(0f);
         var scavenger = this.scene.Scavenger(100f);
-        this.Influence(CreatureCommunities.CommunityID.Scavengers, 0.8f);
+        this.scene.Influence(CreatureCommunities.CommunityID.Scavengers, 0.8f);
         Assert.Null(this.scene.Throw(player, scavenger));
         Assert.Null(this.scene.Throw(scavenger, player));
         Game.Off(Game.Options.NoScavengerFire, () =>
@@ -118,12 +113,12 @@ public class SpearTests
             Assert.Same(player, this.scene.Throw(scavenger, player));
         });
         scavenger.AI.SocialEvent(SocialEventRecognizer.EventID.NonLethalAttack, player, scavenger, new Spear());
-        Assert.Equal(0.8f, this.Like(CreatureCommunities.CommunityID.Scavengers), 3);
-        this.Influence(CreatureCommunities.CommunityID.Scavengers, -0.3f);
+        Assert.Equal(0.8f, this.scene.Like(CreatureCommunities.CommunityID.Scavengers), 3);
+        this.scene.Influence(CreatureCommunities.CommunityID.Scavengers, -0.3f);
         Assert.Same(scavenger, this.scene.Throw(player, scavenger));
         Assert.Same(player, this.scene.Throw(scavenger, player));
         scavenger.AI.SocialEvent(SocialEventRecognizer.EventID.NonLethalAttack, player, scavenger, new Spear());
-        Assert.True(this.Like(CreatureCommunities.CommunityID.Scavengers) < 0.5f);
+        Assert.True(this.scene.Like(CreatureCommunities.CommunityID.Scavengers) < 0.5f);
     }
 }
 
