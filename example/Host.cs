@@ -77,8 +77,8 @@ public class Scene
     {
         var lizard = this.Lizard(0f);
         lizard.AI.friendTracker.friend = this.Player(100f);
-        lizard.AI.relationshipTracker.Track(new AbstractCreature(this.world, CreatureTemplate.Type.Slugcat, 1));
-        var dead = new AbstractCreature(this.world, CreatureTemplate.Type.Slugcat, 2);
+        lizard.AI.relationshipTracker.Track(new AbstractCreature(this.world, MoreSlugcats.MoreSlugcatsEnums.CreatureTemplateType.SlugNPC));
+        var dead = new AbstractCreature(this.world, MoreSlugcats.MoreSlugcatsEnums.CreatureTemplateType.SlugNPC);
         dead.state.dead = true;
         lizard.AI.relationshipTracker.Track(dead);
         return lizard;

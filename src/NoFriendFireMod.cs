@@ -196,9 +196,9 @@ public class NoFriendFireMod : BaseUnityPlugin
             if (option.lizardsIgnorePup.Value && result.type == CreatureTemplate.Relationship.Type.Eats)
             {
                 if (dRelation.trackerRep.representedCreature.creatureTemplate.type ==
-                    CreatureTemplate.Type.Slugcat)
+                    MoreSlugcats.MoreSlugcatsEnums.CreatureTemplateType.SlugNPC)
                 {
-                    // Dead slugcats keep the Eats relationship so lizards may still eat the
+                    // Dead slugpups keep the Eats relationship so lizards may still eat the
                     // bodies.
                     if (!dRelation.trackerRep.representedCreature.state.dead)
                     {

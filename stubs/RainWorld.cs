@@ -162,7 +162,7 @@ public class Spear : PhysicalObject, SharedPhysics.IProjectileTracer
 
 public class CreatureTemplate
 {
-    public enum Type { Slugcat, GreenLizard, Scavenger }
+    public enum Type { Slugcat, GreenLizard, Scavenger, SlugNPC }
 
     public readonly Type type;
 
@@ -385,10 +385,10 @@ public class LizardAI : ArtificialIntelligence, IUseARelationshipTracker
     public void SocialEvent(SocialEventRecognizer.EventID ID, Creature subjectCrit, Creature objectCrit, PhysicalObject involvedItem) =>
         On.LizardAI.socialEvent.Chain((self, id, subject, obj, item) => self.React(subject, obj))(this, ID, subjectCrit, objectCrit, involvedItem);
 
-    // The game's attitude: a lizard eats slugcats and ignores the rest.
+    // The game's attitude: a lizard eats players and slugpups and ignores the rest.
     CreatureTemplate.Relationship IUseARelationshipTracker.UpdateDynamicRelationship(RelationshipTracker.DynamicRelationship dRelation) =>
         On.LizardAI.updateDynamicRelationship.Chain((self, rel) => new CreatureTemplate.Relationship(
-            rel.trackerRep.representedCreature.creatureTemplate.type == CreatureTemplate.Type.Slugcat
+            rel.trackerRep.representedCreature.creatureTemplate.type is CreatureTemplate.Type.Slugcat or CreatureTemplate.Type.SlugNPC
                 ? CreatureTemplate.Relationship.Type.Eats
                 : CreatureTemplate.Relationship.Type.Ignores, 0.5f))(this, dRelation);
 }
@@ -504,6 +504,11 @@ namespace MoreSlugcats
         public static class SlugcatStatsName
         {
             public static readonly string Saint = "Saint";
+        }
+
+        public static class CreatureTemplateType
+        {
+            public static readonly CreatureTemplate.Type SlugNPC = CreatureTemplate.Type.SlugNPC;
         }
 
         public static class OracleID

@@ -156,13 +156,15 @@ public class SaintTests
 public class SlugpupTests
 {
     [Fact]
-    public void APlayerTamedLizardIgnoresLivingSlugcatsAndStillEatsDeadOnes()
+    public void APlayerTamedLizardIgnoresLivingSlugpupsAndStillEatsDeadOnesAndPlayers()
     {
         var scene = new Scene();
         var lizard = scene.PetSeeingSlugpups();
-        Assert.Equal(new[] { Relationship.Type.Ignores, Relationship.Type.Eats }, Scene.Attitudes(lizard));
-        Game.Off(Game.Options.lizardsIgnorePup, () => Assert.Equal(new[] { Relationship.Type.Eats, Relationship.Type.Eats }, Scene.Attitudes(lizard)));
-        lizard.AI.friendTracker.friend = scene.Scavenger(200f);
-        Assert.Equal(new[] { Relationship.Type.Eats, Relationship.Type.Eats }, Scene.Attitudes(lizard));
+        // A second player, not a pup: the game's attitude toward it stays.
+        lizard.AI.relationshipTracker.Track(scene.Player(200f, 1).abstractCreature);
+        Assert.Equal(new[] { Relationship.Type.Ignores, Relationship.Type.Eats, Relationship.Type.Eats }, Scene.Attitudes(lizard));
+        Game.Off(Game.Options.lizardsIgnorePup, () => Assert.Equal(new[] { Relationship.Type.Eats, Relationship.Type.Eats, Relationship.Type.Eats }, Scene.Attitudes(lizard)));
+        lizard.AI.friendTracker.friend = scene.Scavenger(300f);
+        Assert.Equal(new[] { Relationship.Type.Eats, Relationship.Type.Eats, Relationship.Type.Eats }, Scene.Attitudes(lizard));
     }
 }
