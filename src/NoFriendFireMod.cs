@@ -235,14 +235,14 @@ public class NoFriendFireMod : BaseUnityPlugin
                 num *= 0.8f;
             }
             bool flag = self.abstractCreature.world.game.IsStorySession && self.abstractCreature.world.game.StoryCharacter == MoreSlugcats.MoreSlugcatsEnums.SlugcatStatsName.Saint;
-            float num2 = 10f;
-            float num3 = 400f;
-            float num4 = 1f;
-            float num5 = 2f;
-            float num7 = self.burstX;
-            float num8 = self.burstY;
-            float num9 = self.burstVelX;
-            float num10 = self.burstVelY;
+            float maxSpeed = 10f;
+            float maxOffset = 400f;
+            float acceleration = 1f;
+            float deceleration = 2f;
+            float burstX = self.burstX;
+            float burstY = self.burstY;
+            float burstVelX = self.burstVelX;
+            float burstVelY = self.burstVelY;
             if (!self.killPressed)
             {
                 // Adds 0.025 per frame once killWait is within 0.035 of full, e.g. killWait 0.97
@@ -253,47 +253,47 @@ public class NoFriendFireMod : BaseUnityPlugin
                 }
                 if (self.input[0].x != 0)
                 {
-                    num9 = Mathf.Clamp(num9 + self.input[0].x * num4, -num2, num2);
+                    burstVelX = Mathf.Clamp(burstVelX + self.input[0].x * acceleration, -maxSpeed, maxSpeed);
                 }
-                else if (num9 < -num5)
+                else if (burstVelX < -deceleration)
                 {
-                    num9 += num5;
+                    burstVelX += deceleration;
                 }
-                else if (num9 > num5)
+                else if (burstVelX > deceleration)
                 {
-                    num9 -= num5;
+                    burstVelX -= deceleration;
                 }
                 else
                 {
-                    num9 = 0f;
+                    burstVelX = 0f;
                 }
                 if (self.input[0].y != 0)
                 {
-                    num10 = Mathf.Clamp(num10 + self.input[0].y * num4, -num2, num2);
+                    burstVelY = Mathf.Clamp(burstVelY + self.input[0].y * acceleration, -maxSpeed, maxSpeed);
                 }
-                else if (num10 < -num5)
+                else if (burstVelY < -deceleration)
                 {
-                    num10 += num5;
+                    burstVelY += deceleration;
                 }
-                else if (num10 > num5)
+                else if (burstVelY > deceleration)
                 {
-                    num10 -= num5;
+                    burstVelY -= deceleration;
                 }
                 else
                 {
-                    num10 = 0f;
+                    burstVelY = 0f;
                 }
                 if (!self.forceBurst)
                 {
-                    num7 = Mathf.Clamp(num7 + num9, -num3, num3);
-                    num8 = Mathf.Clamp(num8 + num10, -num3, num3);
+                    burstX = Mathf.Clamp(burstX + burstVelX, -maxOffset, maxOffset);
+                    burstY = Mathf.Clamp(burstY + burstVelY, -maxOffset, maxOffset);
                 }
                 else if (flag)
                 {
                     // Offset from the burst point, lifted 60 units above the body, to the cutscene
                     // target.
-                    float num11 = self.wormCutsceneTarget.x - (self.mainBodyChunk.pos.x + num7);
-                    float num12 = self.wormCutsceneTarget.y - (self.mainBodyChunk.pos.y + num8 + 60f);
+                    float num11 = self.wormCutsceneTarget.x - (self.mainBodyChunk.pos.x + burstX);
+                    float num12 = self.wormCutsceneTarget.y - (self.mainBodyChunk.pos.y + burstY + 60f);
                     // Homing only starts within 450 units of the target.
                     if (Custom.DistLess(Vector2.zero, new Vector2(num11, num12), 450f))
                     {
@@ -306,19 +306,19 @@ public class NoFriendFireMod : BaseUnityPlugin
                         {
                             // Each step is clamped to at least 2.5 units so homing never stalls,
                             // and to 10, or 100 once locked on.
-                            num7 += Mathf.Clamp(num11 * num13, 2.5f, self.wormCutsceneLockon ? 100f : 10f);
+                            burstX += Mathf.Clamp(num11 * num13, 2.5f, self.wormCutsceneLockon ? 100f : 10f);
                         }
                         else
                         {
-                            num7 += Mathf.Clamp(num11 * num13, self.wormCutsceneLockon ? -100f : -10f, -2.5f);
+                            burstX += Mathf.Clamp(num11 * num13, self.wormCutsceneLockon ? -100f : -10f, -2.5f);
                         }
                         if (num12 > 0f)
                         {
-                            num8 += Mathf.Clamp(num12 * num13, 2.5f, self.wormCutsceneLockon ? 100f : 10f);
+                            burstY += Mathf.Clamp(num12 * num13, 2.5f, self.wormCutsceneLockon ? 100f : 10f);
                         }
                         else
                         {
-                            num8 += Mathf.Clamp(num12 * num13, self.wormCutsceneLockon ? -100f : -10f, -2.5f);
+                            burstY += Mathf.Clamp(num12 * num13, self.wormCutsceneLockon ? -100f : -10f, -2.5f);
                         }
                         // Within 40 units at full wait the burst locks on and charge is pushed up.
                         if (Custom.DistLess(Vector2.zero, new Vector2(num11, num12), 40f) && self.killWait == 1f)
@@ -332,7 +332,7 @@ public class NoFriendFireMod : BaseUnityPlugin
             if (num >= 1f)
             {
                 float num14 = 60f;
-                Vector2 p = new Vector2(self.mainBodyChunk.pos.x + num7, self.mainBodyChunk.pos.y + num8 + 60f);
+                Vector2 p = new Vector2(self.mainBodyChunk.pos.x + burstX, self.mainBodyChunk.pos.y + burstY + 60f);
                 bool flag2 = false;
                 for (int i = 0; i < self.room.physicalObjects.Length; i++)
                 {
