@@ -292,36 +292,36 @@ public class NoFriendFireMod : BaseUnityPlugin
                 {
                     // Offset from the burst point, lifted 60 units above the body, to the cutscene
                     // target.
-                    float num11 = self.wormCutsceneTarget.x - (self.mainBodyChunk.pos.x + burstX);
-                    float num12 = self.wormCutsceneTarget.y - (self.mainBodyChunk.pos.y + burstY + 60f);
+                    float toTargetX = self.wormCutsceneTarget.x - (self.mainBodyChunk.pos.x + burstX);
+                    float toTargetY = self.wormCutsceneTarget.y - (self.mainBodyChunk.pos.y + burstY + 60f);
                     // Homing only starts within 450 units of the target.
-                    if (Custom.DistLess(Vector2.zero, new Vector2(num11, num12), 450f))
+                    if (Custom.DistLess(Vector2.zero, new Vector2(toTargetX, toTargetY), 450f))
                     {
-                        float num13 = 0.02f;
+                        float homingRate = 0.02f;
                         if (self.wormCutsceneLockon)
                         {
-                            num13 = 0.25f;
+                            homingRate = 0.25f;
                         }
-                        if (num11 > 0f)
+                        if (toTargetX > 0f)
                         {
                             // Each step is clamped to at least 2.5 units so homing never stalls,
                             // and to 10, or 100 once locked on.
-                            burstX += Mathf.Clamp(num11 * num13, 2.5f, self.wormCutsceneLockon ? 100f : 10f);
+                            burstX += Mathf.Clamp(toTargetX * homingRate, 2.5f, self.wormCutsceneLockon ? 100f : 10f);
                         }
                         else
                         {
-                            burstX += Mathf.Clamp(num11 * num13, self.wormCutsceneLockon ? -100f : -10f, -2.5f);
+                            burstX += Mathf.Clamp(toTargetX * homingRate, self.wormCutsceneLockon ? -100f : -10f, -2.5f);
                         }
-                        if (num12 > 0f)
+                        if (toTargetY > 0f)
                         {
-                            burstY += Mathf.Clamp(num12 * num13, 2.5f, self.wormCutsceneLockon ? 100f : 10f);
+                            burstY += Mathf.Clamp(toTargetY * homingRate, 2.5f, self.wormCutsceneLockon ? 100f : 10f);
                         }
                         else
                         {
-                            burstY += Mathf.Clamp(num12 * num13, self.wormCutsceneLockon ? -100f : -10f, -2.5f);
+                            burstY += Mathf.Clamp(toTargetY * homingRate, self.wormCutsceneLockon ? -100f : -10f, -2.5f);
                         }
                         // Within 40 units at full wait the burst locks on and charge is pushed up.
-                        if (Custom.DistLess(Vector2.zero, new Vector2(num11, num12), 40f) && self.killWait == 1f)
+                        if (Custom.DistLess(Vector2.zero, new Vector2(toTargetX, toTargetY), 40f) && self.killWait == 1f)
                         {
                             self.killFac += 0.025f;
                             self.wormCutsceneLockon = true;
