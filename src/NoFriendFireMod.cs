@@ -234,7 +234,7 @@ public class NoFriendFireMod : BaseUnityPlugin
                 // Charge decays by 20% a frame when throw is not held and no burst is forced.
                 num *= 0.8f;
             }
-            bool flag = self.abstractCreature.world.game.IsStorySession && self.abstractCreature.world.game.StoryCharacter == MoreSlugcats.MoreSlugcatsEnums.SlugcatStatsName.Saint;
+            bool saintStory = self.abstractCreature.world.game.IsStorySession && self.abstractCreature.world.game.StoryCharacter == MoreSlugcats.MoreSlugcatsEnums.SlugcatStatsName.Saint;
             float maxSpeed = 10f;
             float maxOffset = 400f;
             float acceleration = 1f;
@@ -288,7 +288,7 @@ public class NoFriendFireMod : BaseUnityPlugin
                     burstX = Mathf.Clamp(burstX + burstVelX, -maxOffset, maxOffset);
                     burstY = Mathf.Clamp(burstY + burstVelY, -maxOffset, maxOffset);
                 }
-                else if (flag)
+                else if (saintStory)
                 {
                     // Offset from the burst point, lifted 60 units above the body, to the cutscene
                     // target.
@@ -333,7 +333,7 @@ public class NoFriendFireMod : BaseUnityPlugin
             {
                 float num14 = 60f;
                 Vector2 p = new Vector2(self.mainBodyChunk.pos.x + burstX, self.mainBodyChunk.pos.y + burstY + 60f);
-                bool flag2 = false;
+                bool loudBurst = false;
                 for (int i = 0; i < self.room.physicalObjects.Length; i++)
                 {
                     for (int j = self.room.physicalObjects[i].Count - 1; j >= 0; j--)
@@ -370,7 +370,7 @@ public class NoFriendFireMod : BaseUnityPlugin
                                     {
                                         // Only a living creature counts toward the louder sound
                                         // below.
-                                        flag2 = true;
+                                        loudBurst = true;
                                     }
                                     (val9 as Creature).Die();
                                 }
@@ -378,7 +378,7 @@ public class NoFriendFireMod : BaseUnityPlugin
                                 {
                                     (val9 as SeedCob).spawnUtilityFoods();
                                 }
-                                if (self.room.game.session is StoryGameSession && val9 is Oracle && flag)
+                                if (self.room.game.session is StoryGameSession && val9 is Oracle && saintStory)
                                 {
                                     if ((val9 as Oracle).ID == MoreSlugcats.MoreSlugcatsEnums.OracleID.CL && !(self.room.game.session as StoryGameSession).saveState.deathPersistentSaveData.ripPebbles)
                                     {
@@ -394,7 +394,7 @@ public class NoFriendFireMod : BaseUnityPlugin
                                             ((val9 as Oracle).oracleBehavior as MoreSlugcats.CLOracleBehavior).currentConversation.Destroy();
                                         }
                                         (val9 as Oracle).health = 0f;
-                                        flag2 = true;
+                                        loudBurst = true;
                                     }
                                     if ((val9 as Oracle).ID == Oracle.OracleID.SL && !(self.room.game.session as StoryGameSession).saveState.deathPersistentSaveData.ripMoon && (val9 as Oracle).glowers > 0 && (val9 as Oracle).mySwarmers.Count > 0)
                                     {
@@ -412,7 +412,7 @@ public class NoFriendFireMod : BaseUnityPlugin
                                         Vector2 pos = (val9 as Oracle).bodyChunks[0].pos;
                                         self.room.AddObject(new ShockWave(pos, 500f, 0.75f, 18));
                                         self.room.AddObject(new Explosion.ExplosionLight(pos, 320f, 1f, 5, Color.white));
-                                        flag2 = true;
+                                        loudBurst = true;
                                     }
                                 }
                                 if (val9 is Oracle && (val9 as Oracle).ID == MoreSlugcats.MoreSlugcatsEnums.OracleID.ST && (val9 as Oracle).Consious)
@@ -421,7 +421,7 @@ public class NoFriendFireMod : BaseUnityPlugin
                                     self.room.AddObject(new ShockWave(pos, 500f, 0.75f, 18));
                                     ((val9 as Oracle).oracleBehavior as MoreSlugcats.STOracleBehavior).AdvancePhase();
                                     self.bodyChunks[0].vel = Vector2.zero;
-                                    flag2 = true;
+                                    loudBurst = true;
                                 }
                             }
                         }
@@ -429,7 +429,7 @@ public class NoFriendFireMod : BaseUnityPlugin
                 }
                 // A kill or an active void scene gives the loud burst sound; otherwise a small pop
                 // plays.
-                if (flag2 || self.voidSceneTimer > 0)
+                if (loudBurst || self.voidSceneTimer > 0)
                 {
                     self.room.PlaySound(SoundID.Firecracker_Bang, self.mainBodyChunk, loop: false, 1f, 0.75f + UnityEngine.Random.value);
                     self.room.PlaySound(SoundID.SS_AI_Give_The_Mark_Boom, self.mainBodyChunk, loop: false, 1f, 0.5f + UnityEngine.Random.value * 0.5f);
