@@ -228,11 +228,11 @@ public class NoFriendFireMod : BaseUnityPlugin
         {
             // Charge is copied locally; only reaching 1 below triggers the burst here, while orig
             // at the end does the ongoing bookkeeping.
-            float num = self.killFac;
+            float charge = self.killFac;
             if (!self.input[0].thrw && !self.forceBurst)
             {
                 // Charge decays by 20% a frame when throw is not held and no burst is forced.
-                num *= 0.8f;
+                charge *= 0.8f;
             }
             bool saintStory = self.abstractCreature.world.game.IsStorySession && self.abstractCreature.world.game.StoryCharacter == MoreSlugcats.MoreSlugcatsEnums.SlugcatStatsName.Saint;
             float maxSpeed = 10f;
@@ -249,7 +249,7 @@ public class NoFriendFireMod : BaseUnityPlugin
                 // qualifies.
                 if (!self.forceBurst && Mathf.Min(self.killWait + 0.035f, 1f) == 1f)
                 {
-                    num += 0.025f;
+                    charge += 0.025f;
                 }
                 if (self.input[0].x != 0)
                 {
@@ -329,7 +329,7 @@ public class NoFriendFireMod : BaseUnityPlugin
                     }
                 }
             }
-            if (num >= 1f)
+            if (charge >= 1f)
             {
                 float num14 = 60f;
                 Vector2 p = new Vector2(self.mainBodyChunk.pos.x + burstX, self.mainBodyChunk.pos.y + burstY + 60f);
